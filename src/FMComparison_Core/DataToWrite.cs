@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using System.Management.Instrumentation;
+
+namespace FMComparison_Core
+{
+  [Serializable]
+  public class DataToWrite
+  {
+    public List<Dictionary<string, string>> theArray = new List<Dictionary<string, string>>();
+
+    public DataToWrite()
+    {
+    }
+  }
+}
