@@ -13,7 +13,6 @@ using ObjCRuntime;
 using System.Collections.Generic;
 using System.Net;
 using System.Diagnostics;
-using JavaScriptCore;
 
 namespace FMComparison
 {

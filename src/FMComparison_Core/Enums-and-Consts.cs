@@ -176,4 +176,85 @@ namespace FMComparison_Core
         Disabled,
         Empty
     }
+
+    /// <summary>
+    /// NoChange is value 0: the linker only marks OLD elements (and created NEW ones), so a matched
+    /// NEW element keeps the default and is never counted or listed as a change.
+    /// </summary>
+    public enum ChangeType
+    {
+        NoChange,
+        Add,
+        Delete,
+        Edit,
+        NotEdited,
+        IGNORED
+    }
+
+    public enum FMC_ChangeDisplayType
+    {
+        Text,
+        Number,
+        Boolean,
+        Timestamp,
+        Calculation,
+        CSS,
+        List,
+        ImageB64
+    }
+
+    public enum FMC_ChangeRowType
+    {
+        NoChange,
+        Change,
+        Added,
+        Deleted,
+        Category,
+        Subcategory,
+        Header,
+        Title,
+        Message,
+        Note,
+        ChildButton,
+        UNKNOWN
+    }
+
+    public enum AlignmentDiffChangeType
+    {
+        Insertion,
+        Deletion
+    }
+
+    public enum FMC_CalcComponentType
+    {
+        Logical,
+        String,
+        CommentLine,
+        CommentBlock,
+        ReferenceLiteral,
+        FieldReference,
+        Operator,
+        NumericConstant,
+        StandardFunction,
+        ReferenceBrokenSomething
+    }
+
+    public enum RegistrationLicenseType
+    {
+        Unknown,
+        None,
+        Trial,
+        Full
+    }
+
+    public enum RegistrationStateType
+    {
+        Unknown,
+        NeverBeforeRun,
+        TrialInProgress,
+        TrialExpired,
+        FullActive,
+        FullExpired,
+        FullExpiredButActiveVersion
+    }
 }

@@ -1,4 +1,3 @@
-using FMComparison_Windows_Main;
 using CsvHelper;
 using System;
 using System.Collections.Generic;

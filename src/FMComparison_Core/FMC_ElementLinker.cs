@@ -376,7 +376,7 @@ namespace FMComparison_Core
                 }
 
                 // If its already been matched, skip it, we're good
-                if (oldRec.Resolution != MatchType.Undetermined) continue;
+                if (oldRec.Resolution != MatchType.UNDETERMINED) continue;
 
                 // First check for the matching Element.
                 bool foundMatch = CheckForMatchingElements(oldRec, index, matchType);
@@ -401,7 +401,7 @@ namespace FMComparison_Core
             foreach (var oldRec in oldRecs)
             {
                 // Skip values that have not been matched or are ignored
-                if (oldRec.Resolution == MatchType.Undetermined || oldRec.Resolution == MatchType.IGNORED) continue;
+                if (oldRec.Resolution == MatchType.UNDETERMINED || oldRec.Resolution == MatchType.IGNORED) continue;
 
                 // The category values that need to be independently handled
                 switch (oldRec.Category)
@@ -649,8 +649,9 @@ namespace FMComparison_Core
             }
 
             // Layout objects get their object type appended to the key, so only objects
-            // of the same kind can match.
-            if (rec.Category == "LayoutObject")
+            // of the same kind can match. An empty key stays empty, so missing attributes
+            // never pair objects by their kind alone.
+            if (rec.Category == "LayoutObject" && matchKey != "")
             {
                 var objectType = rec.GetLayoutObjectType();
 
@@ -714,8 +715,14 @@ namespace FMComparison_Core
             FMC_Log.WriteLine("---------------------------------------------------------------------------");
             // Only undetermined, unlinked records are changed. IGNORED and matched records keep
             // their resolution.
-            var recsToMark = oldRecs.FindAll(rec => rec.Resolution == MatchType.Undetermined && rec.ConnectedElement == null);
-            recsToMark.ForEach(rec => rec.Resolution = MatchType.Deleted);
+            var recsToMark = oldRecs.FindAll(rec => rec.Resolution == MatchType.UNDETERMINED && rec.ConnectedElement == null);
+            recsToMark.ForEach(rec =>
+            {
+                // As with created records, old records outside the visible categories stay
+                // Undetermined, so the last matching pass marks them ignored.
+                if (kVISIBLE_CATEGORIES.Contains(rec.Category))
+                    rec.Resolution = MatchType.Deleted;
+            });
             FMC_Log.WriteLine($"MarkDeleted - {recsToMark.Count} records updated");
         }
 
@@ -723,7 +730,7 @@ namespace FMComparison_Core
         public void MarkCreated(List<FMC_FileElement> newRecs)
         {
             FMC_Log.WriteLine("---------------------------------------------------------------------------");
-            var recsToMark = newRecs.FindAll(rec => rec.Resolution == MatchType.Undetermined && rec.ConnectedElement == null);
+            var recsToMark = newRecs.FindAll(rec => rec.Resolution == MatchType.UNDETERMINED && rec.ConnectedElement == null);
             recsToMark.ForEach(rec =>
             {
                 // New records outside the visible categories stay Undetermined instead of becoming

@@ -200,7 +200,7 @@ namespace FMComparison_Core
             return filtered;
         }
 
-        OrganizationRowType RowTypeForOrganizationElement(FMC_OrganizationElementWithIndent elem)
+        protected virtual OrganizationRowType RowTypeForOrganizationElement(FMC_OrganizationElementWithIndent elem)
         {
             if (elem == null) {
                 return OrganizationRowType.UNKNOWN_NULL;
@@ -239,7 +239,7 @@ namespace FMComparison_Core
         /// rows. For example, [Folder, Script, Marker, Script] gives indents 0, 1, 0 with line
         /// numbers 1, 2, 4.
         /// </summary>
-        private List<FMC_OrganizationElementWithIndent> GenerateOrganizationElementsWithIndents(List<FMC_FileElement> elements)
+        protected virtual List<FMC_OrganizationElementWithIndent> GenerateOrganizationElementsWithIndents(List<FMC_FileElement> elements)
         {
             Int32 currIndent = 0;
             Int32 currLine = 1;
@@ -288,7 +288,7 @@ namespace FMComparison_Core
         /// keys, then labels each row, then links unmatched rows to their partner's row so that
         /// moves can be shown.
         /// </summary>
-        private async Task<List<FMC_OrganizationChangeRow>> GetScriptLayoutStructureElementListAsync(List<FMC_FileElement> origElements, List<FMC_FileElement> modElements)
+        protected async Task<List<FMC_OrganizationChangeRow>> GetScriptLayoutStructureElementListAsync(List<FMC_FileElement> origElements, List<FMC_FileElement> modElements)
         {
             var changeRows = new List<FMC_OrganizationChangeRow>();
 

@@ -476,15 +476,15 @@ namespace FMComparison_Core
         {
             foreach (FMC_GraphTO row in orgData.Item1)
             {
-                if (row.DisplayTypeEnumerated != FMC_GraphDisplayType.None) { return true; }
+                if (row.DisplayTypeEnumerated != FMC_GraphDisplayType.Normal) { return true; }
             }
             foreach (FMC_GraphLink row in orgData.Item2)
             {
-                if (row.DisplayTypeEnumerated != FMC_GraphDisplayType.None) { return true; }
+                if (row.DisplayTypeEnumerated != FMC_GraphDisplayType.Normal) { return true; }
             }
             foreach (FMC_GraphNote row in orgData.Item3)
             {
-                if (row.DisplayTypeEnumerated != FMC_GraphDisplayType.None) { return true; }
+                if (row.DisplayTypeEnumerated != FMC_GraphDisplayType.Normal) { return true; }
             }
             return false;
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;

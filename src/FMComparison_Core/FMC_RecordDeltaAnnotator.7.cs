@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Windows.Controls;
 using System.Xml;
-using Ookii.Dialogs.Wpf;
 using System.IO;
-using System.Windows;
 
 namespace FMComparison_Core
 {

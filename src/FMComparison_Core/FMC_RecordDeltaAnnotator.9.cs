@@ -10,7 +10,7 @@ namespace FMComparison_Core
 /// Turns the old and new XML for one design element into report rows; each property yields rows
 /// marked added, deleted, changed or unchanged.
 /// </summary>
-public class FMC_RecordDeltaAnnotator
+public partial class FMC_RecordDeltaAnnotator
 	{
 	/// <summary>
 	/// Reads the input as pairs of hex digits, one character per pair, so "4142" becomes "AB". An

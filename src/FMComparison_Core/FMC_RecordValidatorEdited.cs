@@ -1,5 +1,3 @@
-using CefSharp;
-using FileMaker_Catalog_Comparison;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -7,7 +5,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using System.Management.Instrumentation;
 using System.Net.Cache;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;

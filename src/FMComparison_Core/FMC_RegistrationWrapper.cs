@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Diagnostics.Eventing.Reader;
-using System.IO.Ports;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Management;
 using FMComparison;
 
 namespace FMComparison_Core

@@ -1,11 +1,9 @@
-using Ookii.Dialogs.Wpf;
 using System;
 using System.Data;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
-using System.Windows.Controls;
 using static FMComparison_Core.FMC_Extensions;
 
 namespace FMComparison_Core

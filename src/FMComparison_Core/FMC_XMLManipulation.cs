@@ -82,7 +82,7 @@ namespace FMComparison_Core
         /// </summary>
         public static async Task<bool> RemoveNodesByPath(XmlDocument xmlDoc, string path)
         {
-            var nodesByPathToRemove = nodeArrayForPath(xmlDoc, path);
+            var nodesByPathToRemove = xmlDoc.nodeArrayForPath(path);
 
             foreach (XmlNode xn in nodesByPathToRemove)
             {
@@ -95,7 +95,7 @@ namespace FMComparison_Core
 
         public static async Task<bool> ClearNodesByPath(XmlDocument xmlDoc, string path)
         {
-            var nodesByPathToClear = nodeArrayForPath(xmlDoc, path);
+            var nodesByPathToClear = xmlDoc.nodeArrayForPath(path);
 
             foreach (XmlNode xn in nodesByPathToClear)
             {
@@ -115,7 +115,7 @@ namespace FMComparison_Core
 
         public static async Task<bool> RemoveAttributeFromNodesByPath(XmlDocument xmlDoc, string elementPath, string attributeName)
         {
-            List<XmlElement> elementsByPathToModify = elementArrayForPath(xmlDoc, elementPath);
+            List<XmlElement> elementsByPathToModify = xmlDoc.elementArrayForPath(elementPath);
             var count = elementsByPathToModify.Count;
             foreach (XmlElement xe in elementsByPathToModify)
             {
@@ -211,7 +211,7 @@ namespace FMComparison_Core
 
         public static async Task<List<string>> ReadNodesByPath(XmlDocument xmlDoc, string path)
         {
-            var nodesByPathToRead = nodeArrayForPath(xmlDoc, path);
+            var nodesByPathToRead = xmlDoc.nodeArrayForPath(path);
 
             var returnStrings = new List<string>();
             foreach (XmlNode xn in nodesByPathToRead)

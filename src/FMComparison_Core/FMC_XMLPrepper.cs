@@ -188,7 +188,7 @@ namespace FMComparison_Core
                                     var parsedNode = await FMC_XMLManipulation.XMLParse(rawXML);
                                     // The name is the concatenated text of every StyledText/Data
                                     // node, joined without separators.
-                                    var bitsNPieces = nodeArrayForPath(parsedNode, "//StyledText/Data").ConvertAll<string>(node => node.InnerText);
+                                    var bitsNPieces = parsedNode.nodeArrayForPath("//StyledText/Data").ConvertAll<string>(node => node.InnerText);
                                     name = string.Join(string.Empty, bitsNPieces.ToArray());
                                 }
                                 else if (insertionKey == "CustomMenuItemSeparator")
@@ -218,7 +218,7 @@ namespace FMComparison_Core
                                 } else if (insertionKey == "Theme")
                                 {
                                     var parsedNode = await FMC_XMLManipulation.XMLParse(rawXML);
-                                    name = stringForPath(parsedNode, "/Theme/@Display");
+                                    name = parsedNode.stringForPath("/Theme/@Display");
                                 }
 
                                 // The hash covers the whole raw XML, so any change in formatting
@@ -250,9 +250,9 @@ namespace FMComparison_Core
                                                 var newXMLDoc = await FMC_XMLManipulation.XMLParse(rawXML);
                                                 // The hidden flag is inverted to give visibility in
                                                 // the menu.
-                                                returnVal.IsVisibleInMenu = ToBooleanReverse(TrueFalseStringToBoolean(stringForPath(newXMLDoc, "/Script/Options/@hidden")));
-                                                returnVal.IsAvailableToSiri = TrueFalseStringToBoolean(stringForPath(newXMLDoc, "/Script/Options/@SiriShortcutVisible"));
-                                                returnVal.IsFullAccess = TrueFalseStringToBoolean(stringForPath(newXMLDoc, "/Script/Options/@runwithfullaccess"));
+                                                returnVal.IsVisibleInMenu = newXMLDoc.stringForPath("/Script/Options/@hidden").TrueFalseStringToBoolean().ToBooleanReverse();
+                                                returnVal.IsAvailableToSiri = newXMLDoc.stringForPath("/Script/Options/@SiriShortcutVisible").TrueFalseStringToBoolean();
+                                                returnVal.IsFullAccess = newXMLDoc.stringForPath("/Script/Options/@runwithfullaccess").TrueFalseStringToBoolean();
                                             }
                                             break;
                                         case "Layout":
@@ -262,7 +262,7 @@ namespace FMComparison_Core
                                                 var newXMLDoc = await FMC_XMLManipulation.XMLParse(rawXML);
                                                 // Layouts read /Script/Options/@hidden as well; in
                                                 // layout XML that path may match nothing.
-                                                returnVal.IsVisibleInMenu = ToBooleanReverse(TrueFalseStringToBoolean(stringForPath(newXMLDoc, "/Script/Options/@hidden")));
+                                                returnVal.IsVisibleInMenu = newXMLDoc.stringForPath("/Script/Options/@hidden").TrueFalseStringToBoolean().ToBooleanReverse();
                                                 
                                             }
                                             break;
@@ -301,7 +301,7 @@ namespace FMComparison_Core
         /// </summary>
         internal static (string, string) GetIdAndNameForCustomMenuItemFromXMLDoc(XmlDocument itemDoc)
         {
-            return GetIdAndNameForCustomMenuItemFromXMLNode(nodeFirstForPath(itemDoc, "/CustomMenuItem"));
+            return GetIdAndNameForCustomMenuItemFromXMLNode(itemDoc.nodeFirstForPath("/CustomMenuItem"));
         }
 
         internal static (string, string) GetIdAndNameForCustomMenuItemFromXMLNode(XmlNode itemNode)
@@ -347,9 +347,9 @@ namespace FMComparison_Core
 
             if (itemNode != null)
             {
-                String isCustomName = stringForPath(itemNode, "./Override/@name");
-                String isSubMenu = stringForPath(itemNode, "./@isSubMenuItem");
-                String isSeparator = stringForPath(itemNode, "./@isSeparatorItem");
+                String isCustomName = itemNode.stringForPath("./Override/@name");
+                String isSubMenu = itemNode.stringForPath("./@isSubMenuItem");
+                String isSeparator = itemNode.stringForPath("./@isSeparatorItem");
 
                 foundId = "";
                 if (isSeparator == "True")
@@ -362,23 +362,23 @@ namespace FMComparison_Core
                 {
                     // An overridden name is the calculation text as it stands, quotes included,
                     // and the id stays empty.
-                    foundName = stringForPath(itemNode, "./Name/Calculation");
+                    foundName = itemNode.stringForPath("./Name/Calculation");
                     
                 }
                 else if (isCustomName == "False" && isSeparator == "False")
                 {
-                    string commandName = stringForPath(itemNode, "./Command/@name");
-                    string customMenuName = stringForPath(itemNode, "./CustomMenuReference/@name");
+                    string commandName = itemNode.stringForPath("./Command/@name");
+                    string customMenuName = itemNode.stringForPath("./CustomMenuReference/@name");
                     // The Command name is preferred; when it is empty, the CustomMenuReference
                     // name and id are used instead.
                     if (commandName != "")
                     {
                         foundName = commandName;
-                        foundId = stringForPath(itemNode, "./Command/@id");
+                        foundId = itemNode.stringForPath("./Command/@id");
                     } else
                     {
                         foundName = customMenuName;
-                        foundId = stringForPath(itemNode, "./CustomMenuReference/@id");
+                        foundId = itemNode.stringForPath("./CustomMenuReference/@id");
                     }
                 }
             }

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml;
-using SYTERIA.UTIL;
 using System.Diagnostics;
 using Newtonsoft.Json;
 
