@@ -43,7 +43,7 @@ namespace FMComparison
 
 			// Defaults must exist before the presets below are read, or the log would show unset
 			// values.
-			Settings.PrepPreferencesAsNecessary ();
+			Settings.SetupByPreferences ();
 
 			FMC_Log.WriteLine("RESTORING PREFERENCES");
 			FMC_Log.WriteLine("-- Category Preset - " + Settings.CategoryPreset);

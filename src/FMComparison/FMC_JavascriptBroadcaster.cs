@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using FMComparison_Core;
+using WebKit;
 
 namespace FMComparison
 {
@@ -10,7 +11,7 @@ namespace FMComparison
 
     public class FMC_JavascriptBroadcaster
     {
-        public CefSharp.WinForms.ChromiumWebBrowser wbBrowser;
+        public WKWebView webView;
 
 
         public FMC_JavascriptBroadcaster() {
@@ -167,7 +168,7 @@ namespace FMComparison
 
 
         /// <summary >
-        /// updates browser using Javascript via CefSharp handlers
+        /// updates browser using Javascript via the web view
         /// </summary >
         /// <param name="url">url for which the progress event occurs</param>
         /// <param name="pct">Progress from 0.0 .. 100.0</param>
@@ -180,7 +181,7 @@ namespace FMComparison
         }
 
         /// <summary >
-        /// updates browser using Javascript via CefSharp handlers
+        /// updates browser using Javascript via the web view
         /// </summary >
         /// <param name="message">Message to return to front-end with the version installation result</param>
         public void VersionUpdateResultMessage( string url, string message )
@@ -228,9 +229,9 @@ namespace FMComparison
             actuallyBroadcast( js );
         }
 
-        public void saveFilePickerResponseBroadcast( string tag, string status, string path ) {
+        public void saveFilePickerResponseBroadcast( string tag, string status, string path, string fileName ) {
 
-            Dictionary<string, Object> pickedResultData = new Dictionary<string, Object>() { { "tag", tag }, { "status", status }, { "path", path } };
+            Dictionary<string, Object> pickedResultData = new Dictionary<string, Object>() { { "tag", tag }, { "status", status }, { "path", path }, { "fileName", fileName } };
             string pickedResult = JsonConvert.SerializeObject( pickedResultData );
 
             string js = "saveFilePickerResponse(" + JsStringLiteral( pickedResult ) + ")";
@@ -390,6 +391,11 @@ namespace FMComparison
             actuallyBroadcast("invalidMessageSentToBackEnd(" + JsStringLiteral(data) + ")");
         }
 
+        public void PreferenceStringRetrieved( string key, string value )
+        {
+            actuallyBroadcast("preferenceStringRetrieved(" + JsStringLiteral(key) + ", " + JsStringLiteral(value) + ")");
+        }
+
 
 
 
@@ -399,10 +405,9 @@ namespace FMComparison
 
         private void actuallyBroadcast( string javascriptQuery )
         {
-            // The call returns without waiting for the script to run and ignores its result.
-            // wbBrowser must be set and the main frame loaded before any broadcast, or this line
-            // throws.
-            this.wbBrowser.GetMainFrame().EvaluateScriptAsync(javascriptQuery);
+            // The script runs on the main thread, as WebKit requires; its result is ignored.
+            // webView must be set before any broadcast, or this line throws.
+            this.webView.InvokeOnMainThread(() => this.webView.EvaluateJavaScript(javascriptQuery, null));
             return;
         }
 

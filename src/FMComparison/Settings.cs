@@ -67,6 +67,22 @@ namespace FMComparison {
         static void SavePrefChanges() { FMComparison_Windows.Properties.Settings.Default.Save(); }
 
 
+        // UI strings the page stores by key
+
+        public static void Preferences_StoreUIString( string key, string val ) {
+            FMC_Log.WriteLine("Settings.Preferences_StoreUIString(" + key + ")");
+            var uiStrings = Newtonsoft.Json.Linq.JObject.Parse( FMComparison_Windows.Properties.Settings.Default.uiStringsKey );
+            uiStrings[key] = val;
+            FMComparison_Windows.Properties.Settings.Default.uiStringsKey = uiStrings.ToString( Newtonsoft.Json.Formatting.None );
+            SavePrefChanges();
+        }
+
+        public static string Preferences_RetrieveUIString( string key ) {
+            var uiStrings = Newtonsoft.Json.Linq.JObject.Parse( FMComparison_Windows.Properties.Settings.Default.uiStringsKey );
+            return uiStrings[key]?.ToString();
+        }
+
+
 
 
         // All the Update stuff

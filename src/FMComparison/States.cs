@@ -20,6 +20,18 @@ namespace FMComparison
     }
 
     /// <summary>
+    /// Where one file's parse or the comparison stands. UNDETERMINED is 0, so an unset status
+    /// means nothing has been asked for yet.
+    /// </summary>
+    public enum ProcessStatus
+    {
+        UNDETERMINED,
+        Processing,
+        Complete,
+        Requested
+    }
+
+    /// <summary>
     ///  global list of states permitted in the stateFull class
     /// </summary>
     public enum ProcessState

@@ -451,7 +451,7 @@ namespace FMComparison
 
         void OpenURL(string url)
         {
-            Process.Start(url);
+            NSWorkspace.SharedWorkspace.OpenUrl(new NSUrl(url));
         }
         void DisplayDeveloperTools()
         {
@@ -735,6 +735,11 @@ namespace FMComparison
                             broadcaster.RegistrationErrorMessage("___FAILED_REGISTRATION_ERROR___");
                         }
                     }
+                    else
+                    {
+                        broadcaster.saveFilePickerResponseBroadcast(JObject.Parse(parameters)["tag"]?.ToString(), "CANCELED", string.Empty, string.Empty);
+                        broadcaster.RegistrationErrorMessage("___FAILED_REGISTRATION_ERROR___");
+                    }
                     break;
                 case "C#BeginComparison":
                     if (flagREGISTERED_ON_THIS_MACHINE)
@@ -974,6 +979,7 @@ namespace FMComparison
                         Task.Run(async () =>
                         {
                             Settings.PreferenceUpdate_CategoryDetails(categories);
+                            Settings.SetupByPreferences();   // stores the value repaired, as the next start would
                             broadcaster.ConfigurationSettingsDataSend_CategoriesDetails(Settings.CategoryDetails);
                         });
                         break;
@@ -984,6 +990,7 @@ namespace FMComparison
                         Task.Run(async () =>
                         {
                             Settings.PreferenceUpdate_LinkingDetails(linkingRules);
+                            Settings.SetupByPreferences();   // stores the value repaired, as the next start would
                             broadcaster.ConfigurationSettingsDataSend_LinkingDetails(Settings.LinkingDetails);
                         });
                         break;
@@ -994,6 +1001,7 @@ namespace FMComparison
                         Task.Run(async () =>
                         {
                             Settings.PreferenceUpdate_ChangesDetails(changeItems);
+                            Settings.SetupByPreferences();   // stores the value repaired, as the next start would
                             broadcaster.ConfigurationSettingsDataSend_RelevantChangesDetails(Settings.ChangesDetails);
                         });
                         break;
@@ -1044,7 +1052,7 @@ namespace FMComparison
 
                         Task.Run(async () =>
                         {
-                            await RegistrationWrapper.requestFullLicenseActivation();
+                            await RegistrationWrapper.requestFullLicenseActivation("");
                             await GatherRegistrationData();
                             sendRegistrationInformationToUI();
                             InformUIOfRegistrationIssues();
