@@ -35,6 +35,12 @@ namespace FMComparison_Core {
 				kBASE_URL_FOR_ZALBEZO_API = "https://licensing.example:3030/api/v1/licensing/actions";
 				kAUTHORIZATION_TOKEN_FOR_ZALBEZO_API = "YOUR_API_TOKEN";
 			}
+
+			// A setting can point the performer at another licensing server, such as one on this machine.
+			string settingURL = Environment.GetEnvironmentVariable("FMC_LICENSING_URL");
+			if (!string.IsNullOrEmpty(settingURL)) {
+				kBASE_URL_FOR_ZALBEZO_API = settingURL;
+			}
 			
 		}
 		

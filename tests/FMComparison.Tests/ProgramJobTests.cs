@@ -14,7 +14,7 @@ namespace FMComparison.Tests
     {
         const string Failed = "js: receiveAlertKey(\"___FAILED_REGISTRATION_ERROR___\")";
 
-        static int WaitInOrder(ProgramRun app, params string[] fragments)
+        public static int WaitInOrder(ProgramRun app, params string[] fragments)
         {
             int at = 0;
             foreach (string fragment in fragments)
@@ -142,17 +142,15 @@ namespace FMComparison.Tests
         {
             using var app = new ProgramRun();
             app.WaitFor("js: setDarkMode");
-            int before = app.Count("js: registrationInformationUpdate(");
 
-            foreach (string menu in new[] { "About", "Diff", "Home", "Preferences", "Updates", "Registration" })
+            foreach (string menu in new[] { "About", "Diff", "Home", "Preferences", "Updates" })
             {
                 app.Send("menuNavigate" + menu + ":");
             }
             app.Send("menuKeyboardShortcuts:");
 
-            int at = WaitInOrder(app, "js: TopLevelNav_About()", "js: TopLevelNav_Diff()", "js: TopLevelNav_Home()", "js: TopLevelNav_Preferences()",
-                "js: TopLevelNav_Updates()", "js: TopLevelNav_Registration()", "js: TopLevelNav_KeyboardShortcuts()");
-            app.WaitFor("js: registrationInformationUpdate(", at);
+            WaitInOrder(app, "js: TopLevelNav_About()", "js: TopLevelNav_Diff()", "js: TopLevelNav_Home()", "js: TopLevelNav_Preferences()",
+                "js: TopLevelNav_Updates()", "js: TopLevelNav_KeyboardShortcuts()");
             Assert.Equal(0, app.Quit());
         }
 

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -12,7 +14,9 @@ namespace FMComparison.Tests
     /// <summary>
     /// The program started as the README starts it, from its built output, talking through the
     /// macOS stand-in on standard input and output. Each run gets its own home folder (settings
-    /// store, Desktop) unless it is handed the one of an earlier run.
+    /// store, Desktop) unless it is handed the one of an earlier run, and its licensing server and
+    /// update feed settings point at this machine (by default at ports where nothing listens).
+    /// The same runs a stand-in server from the test output.
     /// </summary>
     public sealed class ProgramRun : IDisposable
     {
@@ -21,12 +25,33 @@ namespace FMComparison.Tests
 
         public string Home { get; }
 
-        public ProgramRun(string home = null, IDictionary<string, string> environment = null)
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public static string Unreachable() => $"http://127.0.0.1:{FreePort()}/";
+
+        /// <summary>The licensing server's stand-in, listening on a free port of this machine.</summary>
+        public static ProgramRun LicensingServer(out string url)
+        {
+            int port = FreePort();
+            url = $"http://127.0.0.1:{port}/api/v1/licensing/actions";
+            var server = new ProgramRun(dll: "LicensingServer.dll", arguments: port.ToString());
+            server.WaitFor("listening on");
+            return server;
+        }
+
+        public ProgramRun(string home = null, IDictionary<string, string> environment = null, string dll = "FMComparison.dll", string arguments = "")
         {
             Home = home ?? Directory.CreateTempSubdirectory("fmc-home-").FullName;
             Directory.CreateDirectory(Path.Combine(Home, "Desktop"));
             Directory.CreateDirectory(Path.Combine(Home, ".local", "share"));
-            var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "FMComparison.dll"))
+            var start = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, dll)}\" {arguments}")
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
@@ -36,6 +61,7 @@ namespace FMComparison.Tests
             };
             start.Environment["HOME"] = Home;
             start.Environment.Remove("XDG_DATA_HOME");
+            start.Environment["FMC_LICENSING_URL"] = Unreachable();
             foreach (var (name, value) in environment ?? new Dictionary<string, string>())
             {
                 start.Environment[name] = value;
