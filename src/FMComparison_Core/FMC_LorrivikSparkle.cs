@@ -14,6 +14,16 @@ namespace FMComparison_Core
 
         private string appcastURL = "https://appupdates.example/fmcomparison/win/FMComparison_Appcast.xml";
 
+        public FMC_LorrivikSparkle()
+        {
+            // A setting can point the reader at another update feed, such as one served on this machine.
+            string settingURL = Environment.GetEnvironmentVariable("FMC_APPCAST_URL");
+            if (!string.IsNullOrEmpty(settingURL))
+            {
+                appcastURL = settingURL;
+            }
+        }
+
         /**
          * This method uses asynchronous processing to pull the appcast XML into a list of SparkleVersion.
          */

@@ -97,7 +97,8 @@ namespace FMComparison_Core
             {
                 try
                 {
-                    Process.Start(this.installerLocalPath);
+                    // Started through the shell, so the system opens the installer with its handler.
+                    Process.Start(new ProcessStartInfo(this.installerLocalPath) { UseShellExecute = true });
                 }
                 catch (Exception e)
                 {

@@ -62,6 +62,7 @@ namespace FMComparison.Tests
             start.Environment["HOME"] = Home;
             start.Environment.Remove("XDG_DATA_HOME");
             start.Environment["FMC_LICENSING_URL"] = Unreachable();
+            start.Environment["FMC_APPCAST_URL"] = Unreachable() + "appcast.xml";
             foreach (var (name, value) in environment ?? new Dictionary<string, string>())
             {
                 start.Environment[name] = value;

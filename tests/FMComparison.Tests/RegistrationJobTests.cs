@@ -69,7 +69,8 @@ namespace FMComparison.Tests
             string deviceId = FMC_FingerPrint.GetHash(System.Environment.MachineName);
             Assert.Equal(("unregistered", "NONE", "NEVERBEFORERUN", "", deviceId, "1.0.0"),
                 ((string)information["regType"], (string)information["regLicenseType"], (string)information["regRegistrationState"], (string)information["license"], (string)information["deviceId"], (string)information["version"]));
-            Assert.Contains($"\"identifier\":\"{deviceId}\"", session.Server.Lines[session.Server.WaitFor("searchActivations")]);
+            int asked = session.Server.WaitFor("searchActivations");
+            Assert.Contains($"\"identifier\":\"{deviceId}\"", session.Server.Lines[asked]);
         }
 
         [Fact]
@@ -99,7 +100,8 @@ namespace FMComparison.Tests
             using var session = new Session();
 
             session.Request("C#RegistrationAddLicense", "AAAA-BBBB-CCCC", "checkLicense");
-            Assert.Contains("\"license\":\"AAAA-BBBB-CCCC\"", session.Server.Lines[session.Server.WaitFor("checkLicense")]);
+            int asked = session.Server.WaitFor("checkLicense");
+            Assert.Contains("\"license\":\"AAAA-BBBB-CCCC\"", session.Server.Lines[asked]);
             session.App.WaitFor("js: receiveAlertKey(\"__REGISTRATION_INDETERMINATE_ERROR__\")", session.Loaded);
             Assert.Equal("NONE", (string)InformationAt(session.App, session.App.Lines.FindLastIndex(l => l.StartsWith(Information)))["regLicenseType"]);
             Assert.Equal(0, session.Server.Count("activateLicense"));
