@@ -979,7 +979,6 @@ namespace FMComparison
                         Task.Run(async () =>
                         {
                             Settings.PreferenceUpdate_CategoryDetails(categories);
-                            Settings.SetupByPreferences();   // stores the value repaired, as the next start would
                             broadcaster.ConfigurationSettingsDataSend_CategoriesDetails(Settings.CategoryDetails);
                         });
                         break;
@@ -990,7 +989,6 @@ namespace FMComparison
                         Task.Run(async () =>
                         {
                             Settings.PreferenceUpdate_LinkingDetails(linkingRules);
-                            Settings.SetupByPreferences();   // stores the value repaired, as the next start would
                             broadcaster.ConfigurationSettingsDataSend_LinkingDetails(Settings.LinkingDetails);
                         });
                         break;
@@ -1001,7 +999,6 @@ namespace FMComparison
                         Task.Run(async () =>
                         {
                             Settings.PreferenceUpdate_ChangesDetails(changeItems);
-                            Settings.SetupByPreferences();   // stores the value repaired, as the next start would
                             broadcaster.ConfigurationSettingsDataSend_RelevantChangesDetails(Settings.ChangesDetails);
                         });
                         break;

@@ -55,18 +55,19 @@ namespace FMComparison.Tests
                 first.Post("C#SendSetting_userDefinedChangeItems", "{\"uuid\":false}");
                 first.Post("C#PreferencesStoreString", "{\"key\":\"UIWindowStates\",\"value\":\"{\\\"cssClass\\\":\\\"layout90_10\\\"}\"}");
                 first.Post("C#PreferencesStoreString", "{\"key\":\"\",\"value\":\"dropped\"}");
-                // Each details message is echoed repaired: missing keys added, unknown keys dropped.
-                first.WaitFor("js: configurationSettingsDataSend_CategoriesDetails(\"{\\\"catScriptsHead\\\":false,\\\"catOverviewHead\\\":true,");
-                first.WaitFor("js: configurationSettingsDataSend_LinkingDetails(\"{\\\"exact\\\":true,\\\"name_id_uuid\\\":false,");
-                first.WaitFor("js: configurationSettingsDataSend_RelevantChangesDetails(\"{\\\"uuid\\\":false,\\\"id\\\":true,");
-                Assert.DoesNotContain(first.Lines, line => line.Contains("unknownKey"));
+                // Each details message is echoed as sent; the next start repairs it.
+                first.WaitFor("js: configurationSettingsDataSend_CategoriesDetails(\"{\\\"catScriptsHead\\\":false}\")");
+                first.WaitFor("js: configurationSettingsDataSend_LinkingDetails(\"{\\\"exact\\\":true,\\\"unknownKey\\\":true}\")");
+                first.WaitFor("js: configurationSettingsDataSend_RelevantChangesDetails(\"{\\\"uuid\\\":false}\")");
                 Assert.Equal(0, first.Quit());
             }
 
+            // Missing keys added, unknown keys dropped.
             using var second = new ProgramRun(home);
-            second.WaitFor("js: configurationSettingsDataSend_CategoriesPreset(\"Mine\", \"{\\\"catScriptsHead\\\":false,");
-            second.WaitFor("js: configurationSettingsDataSend_LinkingPreset(\"Loose\", \"{\\\"exact\\\":true,");
-            second.WaitFor("js: configurationSettingsDataSend_RelevantChangesPreset(\"Custom Changes\", \"{\\\"uuid\\\":false,");
+            second.WaitFor("js: configurationSettingsDataSend_CategoriesPreset(\"Mine\", \"{\\\"catScriptsHead\\\":false,\\\"catOverviewHead\\\":true,");
+            second.WaitFor("js: configurationSettingsDataSend_LinkingPreset(\"Loose\", \"{\\\"exact\\\":true,\\\"name_id_uuid\\\":false,");
+            second.WaitFor("js: configurationSettingsDataSend_RelevantChangesPreset(\"Custom Changes\", \"{\\\"uuid\\\":false,\\\"id\\\":true,");
+            Assert.DoesNotContain(second.Lines, line => line.Contains("unknownKey"));
             second.Post("C#PreferencesRetrieveString", "{\"key\":\"UIWindowStates\"}");
             second.Post("C#PreferencesRetrieveString", "{\"key\":\"\"}");
             second.WaitFor("js: preferenceStringRetrieved(\"UIWindowStates\", \"{\\\"cssClass\\\":\\\"layout90_10\\\"}\")");

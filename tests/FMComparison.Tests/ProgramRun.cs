@@ -50,7 +50,6 @@ namespace FMComparison.Tests
         {
             Home = home ?? Directory.CreateTempSubdirectory("fmc-home-").FullName;
             Directory.CreateDirectory(Path.Combine(Home, "Desktop"));
-            Directory.CreateDirectory(Path.Combine(Home, ".local", "share"));
             var start = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, dll)}\" {arguments}")
             {
                 RedirectStandardInput = true,

@@ -1,3 +1,4 @@
+using System;
 using System.Configuration;
 
 namespace FMComparison_Windows.Properties
@@ -8,6 +9,10 @@ namespace FMComparison_Windows.Properties
     /// </summary>
     internal sealed class Settings : ApplicationSettingsBase
     {
+        // The user's file lies under the local application data folder, which .NET reports as an
+        // empty path while that folder does not exist: it is made before the store first looks.
+        static readonly string localApplicationData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
+
         public static Settings Default { get; } = (Settings)Synchronized(new Settings());
 
         [UserScopedSetting]
