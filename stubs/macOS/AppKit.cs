@@ -81,7 +81,9 @@ namespace AppKit
 
         /// <summary>
         /// One line of standard input: the answer to an alert that is up, a message that the page
-        /// posts (a JSON object), or a menu command (a selector) sent along the responder chain.
+        /// posts (a JSON object), a link the page follows ("link: URL"), a change of the system's
+        /// appearance ("appearance: Dark" or "appearance: Light"), or a menu command (a selector)
+        /// sent along the responder chain.
         /// </summary>
         bool HandleInputLine(string line)
         {
@@ -105,6 +107,15 @@ namespace AppKit
             {
                 KeyWindow?.ContentView?.FirstSubview<WKWebView>()?.PostScriptMessage(line);
             }
+            else if (line.StartsWith("link:"))
+            {
+                KeyWindow?.ContentView?.FirstSubview<WKWebView>()?.FollowLink(line.Substring("link:".Length).Trim());
+            }
+            else if (line.StartsWith("appearance:"))
+            {
+                NSUserDefaults.StandardUserDefaults.SetAppearance(line.Substring("appearance:".Length).Trim());
+                NSDistributedNotificationCenter.GetDefaultCenter().Post(new NSString("AppleInterfaceThemeChangedNotification"));
+            }
             else if (line != "")
             {
                 SendAction(line);
@@ -114,7 +125,7 @@ namespace AppKit
 
         void SendAction(string selector)
         {
-            var responders = new object[] { KeyWindow?.ContentViewController, Delegate, this };
+            var responders = new object[] { KeyWindow?.ContentViewController, Delegate, this, NSDocumentController.SharedDocumentController };
             foreach (object responder in responders)
             {
                 MethodInfo method = MainLoop.MethodForSelector(responder, selector);
@@ -202,6 +213,7 @@ namespace AppKit
             return (NSDocument)MainLoop.Create(MainLoop.RegisteredType((string)type["NSDocumentClass"]), IntPtr.Zero);
         }
 
+        [Export("newDocument:")]
         public void NewDocument(NSObject sender)
         {
             OpenUntitledDocumentAndDisplay();

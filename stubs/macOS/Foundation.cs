@@ -248,6 +248,7 @@ namespace Foundation
 
     public class NSData : NSObject
     {
+        internal byte[] Bytes { get; } = new byte[0];
     }
 
     public class NSCoder : NSObject
@@ -348,21 +349,37 @@ namespace Foundation
     }
 
     /// <summary>
-    /// This machine has no dark mode and no stored user defaults: every lookup finds nothing.
+    /// The global domain holds only the system's appearance: AppleInterfaceStyle is "Dark" in
+    /// dark mode and unset in light mode, which is how the program starts.
     /// </summary>
     public class NSUserDefaults : NSObject
     {
         public const string GlobalDomain = "NSGlobalDomain";
+        string interfaceStyle;
 
         public static NSUserDefaults StandardUserDefaults { get; } = new NSUserDefaults();
 
-        public string StringForKey(string defaultName) => null;
+        internal void SetAppearance(string appearance)
+        {
+            interfaceStyle = appearance == "Dark" ? "Dark" : null;
+        }
 
-        public NSDictionary PersistentDomainForName(string domainName) => new NSDictionary();
+        public string StringForKey(string defaultName) => defaultName == "AppleInterfaceStyle" ? interfaceStyle : null;
+
+        public NSDictionary PersistentDomainForName(string domainName)
+        {
+            var domain = new NSDictionary();
+            if (domainName == GlobalDomain && interfaceStyle != null)
+            {
+                domain.Add(new NSString("AppleInterfaceStyle"), new NSString(interfaceStyle));
+            }
+            return domain;
+        }
     }
 
     /// <summary>
-    /// No other process posts to it here, so observers are kept and never called.
+    /// The system posts here when the appearance changes; the observers of that name are called
+    /// with their selector.
     /// </summary>
     public class NSDistributedNotificationCenter : NSObject
     {
@@ -374,6 +391,15 @@ namespace Foundation
         public void AddObserver(NSObject observer, ObjCRuntime.Selector aSelector, NSString aName, NSObject anObject)
         {
             observers.Add((observer, aSelector, aName));
+        }
+
+        internal void Post(NSString name)
+        {
+            var notification = new NSNotification();
+            foreach (var (observer, selector, observedName) in observers.Where(o => o.name == null || o.name.Equals(name)).ToList())
+            {
+                MainLoop.MethodForSelector(observer, selector.Name)?.Invoke(observer, new object[] { notification });
+            }
         }
     }
 

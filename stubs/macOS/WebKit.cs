@@ -1,6 +1,7 @@
 // Stand-in for macOS: the WebKit types that src/FMComparison calls. The web view plays the page:
 // each script the program evaluates is said on standard output, a load reports its navigation to
-// the navigation delegate, and a message the page posts reaches the script message handler.
+// the navigation delegate, a link the page follows is decided by it and loaded or handed to the
+// URL scheme handler, and a message the page posts reaches the script message handler.
 using System;
 using System.Collections.Generic;
 using AppKit;
@@ -94,6 +95,32 @@ namespace WebKit
         {
             schemeHandlers[urlScheme] = urlSchemeHandler;
         }
+
+        internal IWKUrlSchemeHandler HandlerForScheme(string urlScheme) => urlScheme != null && schemeHandlers.TryGetValue(urlScheme, out var handler) ? handler : null;
+    }
+
+    /// <summary>
+    /// A request handed to a URL scheme handler; the answer it gets is said on standard output.
+    /// </summary>
+    internal class WKUrlSchemeTask : NSObject, IWKUrlSchemeTask
+    {
+        string mimeType;
+        int length;
+
+        internal WKUrlSchemeTask(NSUrlRequest request)
+        {
+            Request = request;
+        }
+
+        public NSUrlRequest Request { get; }
+
+        public void DidReceiveResponse(NSUrlResponse response) => mimeType = response.MimeType;
+
+        public void DidReceiveData(NSData data) => length += data.Bytes.Length;
+
+        public void DidFinish() => Console.WriteLine($"scheme: {Request.Url} {mimeType} {length} bytes, finished");
+
+        public void DidFailWithError(NSError error) => Console.WriteLine($"scheme: {Request.Url} failed");
     }
 
     public class WKNavigation : NSObject
@@ -141,8 +168,14 @@ namespace WebKit
         }
 
         /// <summary>
+        /// The page follows a link to this URL.
+        /// </summary>
+        internal void FollowLink(string url) => Navigate(new NSUrlRequest(new NSUrl(url)));
+
+        /// <summary>
         /// As in WebKit, the load happens after the caller returns: the navigation delegate decides
-        /// the policy, and an allowed load finishes.
+        /// the policy; an allowed URL whose scheme has a handler becomes a task for that handler,
+        /// and any other allowed load finishes.
         /// </summary>
         WKNavigation Navigate(NSUrlRequest request)
         {
@@ -153,7 +186,16 @@ namespace WebKit
                 Action<WKNavigationActionPolicy> decisionHandler = decision => policy = decision;
                 MainLoop.MethodForSelector(NavigationDelegate, "webView:decidePolicyForNavigationAction:decisionHandler:")
                     ?.Invoke(NavigationDelegate, new object[] { this, new WKNavigationAction { Request = request }, decisionHandler });
-                if (policy == WKNavigationActionPolicy.Allow)
+                if (policy != WKNavigationActionPolicy.Allow)
+                {
+                    return;
+                }
+                IWKUrlSchemeHandler schemeHandler = Configuration.HandlerForScheme(request.Url.Scheme);
+                if (schemeHandler != null)
+                {
+                    schemeHandler.StartUrlSchemeTask(this, new WKUrlSchemeTask(request));
+                }
+                else
                 {
                     MainLoop.MethodForSelector(NavigationDelegate, "webView:didFinishNavigation:")?.Invoke(NavigationDelegate, new object[] { this, navigation });
                 }

@@ -6,8 +6,7 @@ using Xunit;
 namespace FMComparison.Tests
 {
     /// <summary>
-    /// The jobs open to every machine, run from the program's start, as ../shared/JOBS.md
-    /// describes them.
+    /// The jobs open to every machine, run from the program's start.
     /// </summary>
     [Collection("Program runs")]
     public class ProgramJobTests
@@ -217,6 +216,48 @@ namespace FMComparison.Tests
             app.WaitFor("js: saveFilePickerResponse(\"{\\\"tag\\\":\\\"report\\\",\\\"status\\\":\\\"CANCELED\\\"");
             Assert.Equal(0, app.Quit());
             Assert.DoesNotContain(app.Lines, line => line.StartsWith("panel:") || line.Contains("comparisonBegins") || line.Contains("dataPreview"));
+        }
+
+        [Fact]
+        public void OutsideLinksGoToTheSystemCustomSchemeRequestsAreAnsweredEmptyAndLocalFilesLoad()
+        {
+            using var app = new ProgramRun();
+            app.WaitFor("js: setDarkMode");
+
+            app.Send("link: https://example.org/page");
+            app.Send("link: custom-scheme://message?x=1");
+            app.Send("link: file:///tmp/other.html");
+            app.Send("link: mailto:someone@example.org");
+            WaitInOrder(app, "open: https://example.org/page", "scheme: custom-scheme://message?x=1 text/html 0 bytes, finished", "open: mailto:someone@example.org");
+            Assert.Equal(0, app.Quit());
+            Assert.DoesNotContain(app.Lines, line => line.StartsWith("open: file:") || line.StartsWith("open: custom-scheme:"));
+        }
+
+        [Fact]
+        public void AChangeOfAppearanceReachesThePage()
+        {
+            using var app = new ProgramRun();
+            app.WaitFor("js: setDarkMode('False')");
+
+            app.Send("appearance: Dark");
+            app.Send("appearance: Light");
+            WaitInOrder(app, "js: setDarkMode('True')", "js: setDarkMode('False')");
+            Assert.Equal(0, app.Quit());
+        }
+
+        [Fact]
+        public void FileNewOpensASecondWindowWithItsOwnPage()
+        {
+            using var app = new ProgramRun();
+            int first = app.WaitFor("js: receiveAlertKey(\"___CHECKING_REGISTRATION_ALERT___\")");
+
+            app.Send("newDocument:");
+            int second = app.WaitFor("js: receiveAlertKey(\"___CHECKING_REGISTRATION_ALERT___\")", first + 1);
+            app.WaitFor("js: setDarkMode", first + 1);
+            app.Post("C#Teleport", "now");
+            app.WaitFor("js: invalidMessageSentToBackEnd(", second);
+            Assert.Equal(0, app.Quit());
+            Assert.DoesNotContain(app.Lines, line => line.Contains("no responder"));
         }
     }
 
