@@ -21,9 +21,11 @@ namespace FMComparison {
             FMC_Log.WriteLine("App:Initialize()");
             this.InitializeComponent();            
             var cefSettings = new CefSharp.WinForms.CefSettings();
-            // CefSharp opens a remote DevTools endpoint on this local port for the embedded
-            // browser.
+            // In debug builds only, CefSharp opens a remote DevTools endpoint on this local port
+            // for the embedded browser.
+#if DEBUG
             cefSettings.RemoteDebuggingPort = 8088;       
+#endif
             // Cef.Initialize must run once per process and before any ChromiumWebBrowser is
             // created, which is why it runs in the constructor before the main window loads.
             CefSharp.Cef.Initialize(cefSettings);

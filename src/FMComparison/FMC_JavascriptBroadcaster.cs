@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using FMComparison_Core;
@@ -174,9 +175,9 @@ namespace FMComparison
         /// <param name="pct">Progress from 0.0 .. 100.0</param>
         public void VersionDownloadProgressUpdate( string url, double pct )
         {
-            // pct is formatted with the current culture, so a locale with a decimal comma would
-            // give installProgressUpdate two numeric arguments instead of one.
-            string js = string.Format("installProgressUpdate({0},{1})", JsStringLiteral(url), pct);
+            // pct is formatted with the invariant culture, so a locale with a decimal comma still
+            // gives installProgressUpdate one numeric argument.
+            string js = string.Format(CultureInfo.InvariantCulture, "installProgressUpdate({0},{1})", JsStringLiteral(url), pct);
             actuallyBroadcast(js);
         }
 
@@ -246,8 +247,8 @@ namespace FMComparison
 
         public void fileParseProgressUpdate( string oldNew, double pct ) {
 
-            // As with the other pct calls, the number's text depends on the current culture.
-            string js = string.Format("fileParseProgressUpdate({0}, {1})", JsStringLiteral(oldNew), pct);
+            // As with the other pct calls, the number's text does not depend on the current culture.
+            string js = string.Format(CultureInfo.InvariantCulture, "fileParseProgressUpdate({0}, {1})", JsStringLiteral(oldNew), pct);
             actuallyBroadcast(js);
 
         }
@@ -288,7 +289,7 @@ namespace FMComparison
         }
 
         public void ComparisonProgressUpdate( double pct ) {
-            string js = string.Format("comparisonProgressUpdate({0})", pct);
+            string js = string.Format(CultureInfo.InvariantCulture, "comparisonProgressUpdate({0})", pct);
             FMC_Log.WriteLine("--" + js);
             actuallyBroadcast( js );
         }

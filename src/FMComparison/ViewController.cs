@@ -240,6 +240,13 @@ namespace FMComparison
             processor.SetupProcessor();
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            // The theme observer added in ViewDidLoad goes with the controller.
+            NSDistributedNotificationCenter.GetDefaultCenter().RemoveObserver(this);
+            base.Dispose(disposing);
+        }
+
         private NSDocument Document()
         {
             return WindowController()?.Document;
@@ -611,7 +618,7 @@ namespace FMComparison
                 FMC_Log.WriteLine(" -- Proceed (about:blank)...");
                 decisionHandler(WKNavigationActionPolicy.Allow);
             }
-            else if (url != null && url.AbsoluteString.StartsWith(@"https://appupdates.vendor.example") && scheme == "https")
+            else if (url != null && url.AbsoluteString.StartsWith(@"https://appupdates.vendor.example/") && scheme == "https")
             {
                 FMC_Log.WriteLine(" -- Proceed (AppUpdates)...");
                 decisionHandler(WKNavigationActionPolicy.Allow);
@@ -1004,6 +1011,8 @@ namespace FMComparison
                         break;
                     }
                 case "C#SendDebugDataToBackend":
+                    if (supportRequestCompleted)
+                        break;                                      //the timeout already sent the support mail
                     supportRequestCompleted = true;
                     string supportData = parameters;
                     menuSupportCompletion(supportData);
@@ -1380,6 +1389,7 @@ namespace FMComparison
             var res = await Task.Run<Boolean>(async () =>
             {
                 await processor.FindMatchingElements(AdvancedConfigurationSettings);
+                this.processStatusCompare = ProcessStatus.Complete;
 
                 broadcaster.ComparisonEnd();
                 FMC_Log.WriteLine("BeginComparison - Comparison Completed");

@@ -216,7 +216,12 @@ namespace Foundation
             values[key.ToString()] = value;
         }
 
-        public virtual void Dispose()
+        public void Dispose()
+        {
+            Dispose(true);
+        }
+
+        protected virtual void Dispose(bool disposing)
         {
         }
     }
@@ -391,6 +396,11 @@ namespace Foundation
         public void AddObserver(NSObject observer, ObjCRuntime.Selector aSelector, NSString aName, NSObject anObject)
         {
             observers.Add((observer, aSelector, aName));
+        }
+
+        public void RemoveObserver(NSObject observer)
+        {
+            observers.RemoveAll(o => o.observer == observer);
         }
 
         internal void Post(NSString name)

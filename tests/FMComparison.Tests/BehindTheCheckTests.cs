@@ -117,6 +117,12 @@ namespace FMComparison.Tests
             page.WaitFor("comparisonBegins()");
             page.WaitFor("diffCountUpdate(\"Account\", \"createdCount\", 1)");
             page.WaitFor("comparisonEnds()");
+
+            // A later request compares again.
+            page.Scripts.Clear();
+            typeof(ViewController).GetMethod("RequestComparison", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(controller, null);
+            page.WaitFor("comparisonEnds()");
+            Assert.Contains("comparisonBegins()", page.Scripts);
         }
 
         [Fact]

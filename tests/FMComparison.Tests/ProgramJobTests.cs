@@ -228,7 +228,10 @@ namespace FMComparison.Tests
             app.Send("link: custom-scheme://message?x=1");
             app.Send("link: file:///tmp/other.html");
             app.Send("link: mailto:someone@example.org");
-            WaitInOrder(app, "open: https://example.org/page", "scheme: custom-scheme://message?x=1 text/html 0 bytes, finished", "open: mailto:someone@example.org");
+            // A host that only begins with the update host's name is an outside one.
+            app.Send("link: https://appupdates.vendor.example.other.org/page");
+            WaitInOrder(app, "open: https://example.org/page", "scheme: custom-scheme://message?x=1 text/html 0 bytes, finished", "open: mailto:someone@example.org",
+                "open: https://appupdates.vendor.example.other.org/page");
             Assert.Equal(0, app.Quit());
             Assert.DoesNotContain(app.Lines, line => line.StartsWith("open: file:") || line.StartsWith("open: custom-scheme:"));
         }
