@@ -111,7 +111,7 @@ namespace FMComparison_Core
                 results.ForEach(inner =>
                 {
                 });
-                if (String.Join("", results) == obj)
+                if (String.Join("", results.ConvertAll(inner => inner.text)) == obj)
                 {
                     FMC_Log.WriteLine("MATCH!");
                 }
@@ -189,16 +189,26 @@ namespace FMComparison_Core
                         }
                         else
                         {
+                            if (lastChar != '\0')
+                            {
+                                writer.Write(lastChar);
+                            }
                             lastChar = '\0';
                             writer.Write(ch);
                         }
                         break;
                     case '$':
-                        // A '$' starts a reference only outside strings and comments. The
-                        // reference state then lasts until the next '}', so inside "${ ... }"
-                        // quotes and comment markers are taken as text.
-                        if (state == FMC_StreamParseStates.None)
+                        // A '$' followed by '{' starts a reference only outside strings and
+                        // comments; any other '$' ("$local", "$$global") is code. The reference
+                        // state then lasts until the next '}', so inside "${ ... }" quotes and
+                        // comment markers are taken as text.
+                        if (state == FMC_StreamParseStates.None && reader.Peek() == '{')
                         {
+                            if (lastChar != '\0')
+                            {
+                                writer.Write(lastChar);
+                            }
+                            lastChar = '\0';
                             strText = writer.ToString();
                             if (strText != "")
                             {
@@ -211,6 +221,10 @@ namespace FMComparison_Core
                         }
                         else
                         {
+                            if (lastChar != '\0')
+                            {
+                                writer.Write(lastChar);
+                            }
                             lastChar = '\0';
                             writer.Write(ch);
                         }
@@ -232,6 +246,11 @@ namespace FMComparison_Core
                         }
                         else if (state == FMC_StreamParseStates.None)
                         {
+                            if (lastChar != '\0')
+                            {
+                                writer.Write(lastChar);
+                            }
+                            lastChar = '\0';
                             strText = writer.ToString();
                             if (strText != "")
                             {
@@ -244,6 +263,10 @@ namespace FMComparison_Core
                         }
                         else
                         {
+                            if (lastChar != '\0')
+                            {
+                                writer.Write(lastChar);
+                            }
                             lastChar = '\0';
                             writer.Write(ch);
                         }
@@ -367,11 +390,30 @@ namespace FMComparison_Core
             }
 
             // Write Remaining Buffer to Token
+            if (lastChar != '\0')
+            {
+                writer.Write(lastChar);
+            }
             strText = writer.ToString();
             if (strText != "")
             {
-                var logicalParseResults = streamParseFMPCalcLogical(strText);
-                parseResults.AddRange(logicalParseResults);
+                if (state == FMC_StreamParseStates.InCommentLine)
+                {
+                    parseResults.Add(new FMC_ParsedCalcComponent { text = strText, type = FMC_CalcComponentType.CommentLine });
+                }
+                else if (state == FMC_StreamParseStates.InCommentBlock)
+                {
+                    parseResults.Add(new FMC_ParsedCalcComponent { text = strText, type = FMC_CalcComponentType.CommentBlock });
+                }
+                else if (state == FMC_StreamParseStates.InString)
+                {
+                    parseResults.Add(new FMC_ParsedCalcComponent { text = strText, type = FMC_CalcComponentType.String });
+                }
+                else
+                {
+                    var logicalParseResults = streamParseFMPCalcLogical(strText);
+                    parseResults.AddRange(logicalParseResults);
+                }
             }
 
             return parseResults;
@@ -422,9 +464,8 @@ namespace FMComparison_Core
                         strText = writer.ToString();
                         if (strText != "")
                         {
-                            // Any piece with "::" between two operators is taken as a
-                            // table-qualified field reference. The final piece after the last
-                            // operator is added as Logical whatever it contains.
+                            // Any piece with "::" is taken as a table-qualified field reference,
+                            // the final piece after the last operator too.
                             if (strText.Contains("::"))
                             {
                                 parseResults.Add(new FMC_ParsedCalcComponent { text = strText, type = FMC_CalcComponentType.FieldReference });
@@ -452,7 +493,7 @@ namespace FMComparison_Core
             strText = writer.ToString();
             if (strText != "")
             {
-                parseResults.Add(new FMC_ParsedCalcComponent { text = strText, type = FMC_CalcComponentType.Logical });
+                parseResults.Add(new FMC_ParsedCalcComponent { text = strText, type = strText.Contains("::") ? FMC_CalcComponentType.FieldReference : FMC_CalcComponentType.Logical });
             }
 
             // Words are classified before phrases, so an exact match with a missing-element code
