@@ -22,7 +22,7 @@ namespace FMComparison_Core
             List<FMC_FileElement> relationships = await databaseStorage.GetAllRecordsByCategoryAndOldNew("Relationship", oldNew);
 
             List<FMC_GraphTO> graphNodes = new List<FMC_GraphTO>();
-            tos.ForEach(async (to) =>
+            await Task.WhenAll(tos.ConvertAll(async (to) =>
             {
                 XmlDocument toXML = await FMC_XMLManipulation.XMLParse(to.EntireXML);
                 string name = toXML.stringForPath("/*/@name");
@@ -73,7 +73,7 @@ namespace FMComparison_Core
                 string hexColor = String.Format("rgb({0}, {1}, {2}, {3})", red * factor, green * factor, blue * factor, alpha);
                 FMC_GraphTO node = new FMC_GraphTO(fmp_id, uuid, name, id, x, y, right - x, bottom - y, hexColor, linkedP_ID, displayType);
                 graphNodes.Add(node);
-            });
+            }));
             Dictionary<string, FMC_GraphTO> graphNodesDictionary = new Dictionary<string, FMC_GraphTO>();
             graphNodes.ForEach((node) =>
             {
@@ -81,7 +81,7 @@ namespace FMComparison_Core
             });
 
             List<FMC_GraphLink> linkNodes = new List<FMC_GraphLink>();
-            relationships.ForEach(async (relationship) =>
+            await Task.WhenAll(relationships.ConvertAll(async (relationship) =>
             {
                 XmlDocument relationshipXML = await FMC_XMLManipulation.XMLParse(relationship.EntireXML);
                 string uuid = relationshipXML.stringForPath("/*/UUID");
@@ -133,7 +133,7 @@ namespace FMComparison_Core
                     FMC_GraphLink link = new FMC_GraphLink(fmp_id, leftFMP_ID, rightFMP_ID, linkedP_ID, displayType);
                     linkNodes.Add(link);
                 }
-            });
+            }));
 
             List<FMC_GraphNote> noteNodes = new List<FMC_GraphNote>();
             List<Task> noteProcessingTasks = toNotes.ConvertAll(async (toNote) =>
@@ -189,6 +189,7 @@ namespace FMComparison_Core
                                                     displayType);
                 noteNodes.Add(node);
             });
+            await Task.WhenAll(noteProcessingTasks);
 
             int nodesWidth = (graphNodes.Count > 0) ? graphNodes.Max(node => node.X + node.Width) : 200;
             int nodesHeight = (graphNodes.Count > 0) ? graphNodes.Max(node => node.Y + node.Height) : 200;

@@ -187,7 +187,7 @@ namespace FMComparison_Core
             FMC_Log.WriteLine("Updating UI Counts");
             incrementProgressPctAndMessage("Update UI for element counts");
             List<string> categoryList_Items = new List<string> { "ERROR", "ExternalDataSource", "BaseDirectory", "Authorization", "BaseTable", "TableOccurrenceNote", "TableOccurrence", "CustomFunction", "TableField", "ValueList", "Relationship", "CustomFunctionCalc", "Script", "ScriptFolder", "ScriptSeparator", "ScriptMarker", "Theme", "Layout", "LayoutFolder", "LayoutSeparator", "LayoutMarker", "LayoutPart", "LayoutObject", "PrivilegeSet", "ExtendedPrivilege", "Account", "ScriptReference", "CustomMenu", "CustomMenuSet", "CustomMenuItem", "FileMetadata" }; //match to parent parser - one category per parser
-            Parallel.ForEach(categoryList_Items, async category =>
+            await categoryList_Items.ParallelForEachAsync(async category =>
             {
                 int countAdds = await db.GetCountOfRecordsByChangeTypeAndCategory(ChangeType.Add, category);
                 ProgressEventHandler(this, new FMC_ProgressEventArgs(FMC_ProgressEvent.DiffCountUpdate, category, "createdCount", countAdds));
@@ -199,7 +199,7 @@ namespace FMComparison_Core
                 ProgressEventHandler(this, new FMC_ProgressEventArgs(FMC_ProgressEvent.DiffCountUpdate, category, "editedCount", countEdits));
             });
             List<string> categoryList_Orgs = new List<string> { "GraphOrganization", "LayoutOrganization", "ScriptOrganization", "CustomMenuSetOrganization", "CustomMenuOrganization" }; //match to parent parser - one category per parser
-            Parallel.ForEach(categoryList_Orgs, async category =>
+            await categoryList_Orgs.ParallelForEachAsync(async category =>
             {
                 FMC_OrganizerGeneric organizer = new FMC_OrganizerGeneric();
 

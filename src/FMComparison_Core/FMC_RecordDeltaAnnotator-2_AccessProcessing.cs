@@ -55,21 +55,21 @@ namespace FMComparison_Core
                 string uuidQuery = "./BaseTableReference/@UUID";
                 Dictionary<string, XmlNode> newCustomNodesIndex = BuildIndexOfAccessNodesAsync(newCustomNodes, uuidQuery);
 
-                examinedCustomNodes.ForEach(async (oldNode) =>
+                examinedCustomNodes.ForEach((oldNode) =>
                 {
                     // Old-side pass: each old rule looks up its new counterpart and takes it out
                     // of the index.
                     string uuid = oldNode.stringForPath(uuidQuery);
                     string title = oldNode.stringForPath("./BaseTableReference/@name");
-                    newChangeElements.AddRange(await this.ChangeElementsForPrivilegeSetRecords_TableSpecific_BuildMatchAsync(elemID, oldNode, uuid, title, newCustomNodesIndex, privSetNodeOld, privSetNodeNew));
+                    newChangeElements.AddRange(this.ChangeElementsForPrivilegeSetRecords_TableSpecific_BuildMatchAsync(elemID, oldNode, uuid, title, newCustomNodesIndex, privSetNodeOld, privSetNodeNew).Result);
                 });
 
                 // New-side pass over the index values left over. These are rules with no old
                 // counterpart, so there is no old node and no old title.
-                newCustomNodesIndex.Values.ToList().ForEach(async (newNode) =>
+                newCustomNodesIndex.Values.ToList().ForEach((newNode) =>
                 {
                     string uuid = newNode.stringForPath(uuidQuery);
-                    newChangeElements.AddRange(await this.ChangeElementsForPrivilegeSetRecords_TableSpecific_BuildMatchAsync(elemID, null, uuid, "", newCustomNodesIndex, privSetNodeOld, privSetNodeNew));
+                    newChangeElements.AddRange(this.ChangeElementsForPrivilegeSetRecords_TableSpecific_BuildMatchAsync(elemID, null, uuid, "", newCustomNodesIndex, privSetNodeOld, privSetNodeNew).Result);
                 });
             }
 
@@ -143,8 +143,8 @@ namespace FMComparison_Core
             newChangeElements.Add(this.HeaderWithTitle("Fields"));
             string oldFieldsString = oldXML.stringForPath("./Fields/@access");
             string newFieldsString = newXML.stringForPath("./Fields/@access");
-            List<XmlNode> oldFieldNodes = oldXML.nodeArrayForPath("./Fields/Field");
-            List<XmlNode> newFieldNodes = newXML.nodeArrayForPath("./Fields/Field");
+            List<XmlNode> oldFieldNodes = oldXML.nodeArrayForPath("./Fields/Field[@type=\"existing\"]");
+            List<XmlNode> newFieldNodes = newXML.nodeArrayForPath("./Fields/Field[@type=\"existing\"]");
             // If any per-field rule exists, the summary reads "Limited..." instead of the stored
             // access value, because the actual limits appear in the field rows that follow.
             if (oldFieldNodes.Count > 0)
@@ -178,17 +178,17 @@ namespace FMComparison_Core
             // old rule.
             string uuidQuery = "./FieldReference/@UUID";
             Dictionary<string, XmlNode> newCustomNodesIndex = BuildIndexOfAccessNodesAsync(newCustomNodes, uuidQuery);
-            examinedCustomNodes.ForEach(async (oldNode) =>
+            examinedCustomNodes.ForEach((oldNode) =>
             {
                 string uuid = oldNode.stringForPath(uuidQuery);
                 string title = oldNode.stringForPath("./FieldReference/@name");
-                newChangeElements.AddRange(await this.ChangeElementsForPrivilegeSetRecords_FieldSpecific_BuildMatchAsync(elemID, oldNode, uuid, title, newCustomNodesIndex, privSetNodeOld, privSetNodeNew));
+                newChangeElements.AddRange(this.ChangeElementsForPrivilegeSetRecords_FieldSpecific_BuildMatchAsync(elemID, oldNode, uuid, title, newCustomNodesIndex, privSetNodeOld, privSetNodeNew).Result);
             });
 
-            newCustomNodesIndex.Values.ToList().ForEach(async (newNode) =>
+            newCustomNodesIndex.Values.ToList().ForEach((newNode) =>
             {
                 string uuid = newNode.stringForPath(uuidQuery);
-                newChangeElements.AddRange(await this.ChangeElementsForPrivilegeSetRecords_FieldSpecific_BuildMatchAsync(elemID, null, uuid, "", newCustomNodesIndex, privSetNodeOld, privSetNodeNew));
+                newChangeElements.AddRange(this.ChangeElementsForPrivilegeSetRecords_FieldSpecific_BuildMatchAsync(elemID, null, uuid, "", newCustomNodesIndex, privSetNodeOld, privSetNodeNew).Result);
             });
 
             // A fixed closing note that comes after the field rows.
@@ -287,17 +287,17 @@ namespace FMComparison_Core
                 string uuidQuery = "./LayoutReference/@UUID";
                 Dictionary<string, XmlNode> newCustomNodesIndex = BuildIndexOfAccessNodesAsync(newCustomNodes, uuidQuery);
 
-                examinedCustomNodes.ForEach(async (oldNode) =>
+                examinedCustomNodes.ForEach((oldNode) =>
                 {
                     string uuid = oldNode.stringForPath(uuidQuery);
                     string title = oldNode.stringForPath("./LayoutReference/@name");
-                    newChangeElements.AddRange(await this.ChangeElementsForPrivilegeSetRecords_LayoutSpecific_BuildMatchAsync(elemID, oldNode, uuid, title, newCustomNodesIndex, privSetNodeOld, privSetNodeNew));
+                    newChangeElements.AddRange(this.ChangeElementsForPrivilegeSetRecords_LayoutSpecific_BuildMatchAsync(elemID, oldNode, uuid, title, newCustomNodesIndex, privSetNodeOld, privSetNodeNew).Result);
                 });
 
-                newCustomNodesIndex.Values.ToList().ForEach(async (newNode) =>
+                newCustomNodesIndex.Values.ToList().ForEach((newNode) =>
                 {
                     string uuid = newNode.stringForPath(uuidQuery);
-                    newChangeElements.AddRange(await this.ChangeElementsForPrivilegeSetRecords_LayoutSpecific_BuildMatchAsync(elemID, null, uuid, "", newCustomNodesIndex, privSetNodeOld, privSetNodeNew));
+                    newChangeElements.AddRange(this.ChangeElementsForPrivilegeSetRecords_LayoutSpecific_BuildMatchAsync(elemID, null, uuid, "", newCustomNodesIndex, privSetNodeOld, privSetNodeNew).Result);
                 });
             }
             return newChangeElements;

@@ -56,20 +56,20 @@ namespace FMComparison_Core
                 // Each old entry is paired with its new counterpart through the stored record's
                 // ConnectedElement. The pairing follows that link rather than comparing UUIDs
                 // directly, so a renamed or re-created value list can still be paired.
-                modNodesOld.ForEach(async oldNode =>
+                modNodesOld.ForEach(oldNode =>
                 {
                     var matchingUUID = oldNode.stringForPath(uuidQuery);
-                    var oldTitle = oldNode.stringForPath("./ValueList/@name");
-                    newChangeElements.AddRange(await ChangeElementsForPrivilegeSetRecords_ValueListSpecific_BuildMatchAsync(elemID, oldNode, matchingUUID, oldTitle, newCustomNodesIndex, privSetNodeOld, privSetNodeNew));
+                    var oldTitle = oldNode.stringForPath("./ValueListReference/@name");
+                    newChangeElements.AddRange(ChangeElementsForPrivilegeSetRecords_ValueListSpecific_BuildMatchAsync(elemID, oldNode, matchingUUID, oldTitle, newCustomNodesIndex, privSetNodeOld, privSetNodeNew).Result);
                 });
                 // ToList() takes a snapshot because the BuildMatch call removes keys from the
                 // dictionary being walked. Every entry left at this point is passed with a null
                 // old node and an empty old title.
-                newCustomNodesIndex.Values.ToList().ForEach(async newNode =>
+                newCustomNodesIndex.Values.ToList().ForEach(newNode =>
                 {
                     var matchingUUID = newNode.stringForPath(uuidQuery);
 
-                    newChangeElements.AddRange(await ChangeElementsForPrivilegeSetRecords_ValueListSpecific_BuildMatchAsync(elemID, null, matchingUUID, "", newCustomNodesIndex, privSetNodeOld, privSetNodeNew));
+                    newChangeElements.AddRange(ChangeElementsForPrivilegeSetRecords_ValueListSpecific_BuildMatchAsync(elemID, null, matchingUUID, "", newCustomNodesIndex, privSetNodeOld, privSetNodeNew).Result);
                 });
             }
 
@@ -179,19 +179,19 @@ namespace FMComparison_Core
                 var newCustomNodesIndex = BuildIndexOfAccessNodesAsync(modNodesNew, uuidQuery);
                 // This pass mirrors the value list pass above and depends on the same matching and
                 // removal order.
-                modNodesOld.ForEach(async oldNode =>
+                modNodesOld.ForEach(oldNode =>
                 {
                     var matchingUUID = oldNode.stringForPath(uuidQuery);
-                    var oldTitle = oldNode.stringForPath("./Script/@name");
-                    newChangeElements.AddRange(await ChangeElementsForPrivilegeSetRecords_ScriptSpecific_BuildMatchAsync(elemID, oldNode, matchingUUID, oldTitle, newCustomNodesIndex, privSetNodeOld, privSetNodeNew));
+                    var oldTitle = oldNode.stringForPath("./ScriptReference/@name");
+                    newChangeElements.AddRange(ChangeElementsForPrivilegeSetRecords_ScriptSpecific_BuildMatchAsync(elemID, oldNode, matchingUUID, oldTitle, newCustomNodesIndex, privSetNodeOld, privSetNodeNew).Result);
                 });
                 // This is a snapshot for the same reason as in the value list pass: matching
                 // removes keys while the list is being walked.
-                newCustomNodesIndex.Values.ToList().ForEach(async newNode =>
+                newCustomNodesIndex.Values.ToList().ForEach(newNode =>
                 {
                     var matchingUUID = newNode.stringForPath(uuidQuery);
 
-                    newChangeElements.AddRange(await ChangeElementsForPrivilegeSetRecords_ScriptSpecific_BuildMatchAsync(elemID, null, matchingUUID, "", newCustomNodesIndex, privSetNodeOld, privSetNodeNew));
+                    newChangeElements.AddRange(ChangeElementsForPrivilegeSetRecords_ScriptSpecific_BuildMatchAsync(elemID, null, matchingUUID, "", newCustomNodesIndex, privSetNodeOld, privSetNodeNew).Result);
                 });
             }
 

@@ -37,7 +37,7 @@ namespace FMComparison_Core
 
             // Each record gets its own normalised copy in EntireXML_RemappedOriginal, and
             // EntireXML itself is never changed.
-            Parallel.ForEach(listOfRecords, async (FMC_FileElement rec) =>
+            await listOfRecords.ParallelForEachAsync(async (FMC_FileElement rec) =>
             {
                 string remappedXML = await FMC_XMLManipulation.XMLReadWriteFormat(rec.EntireXML);
                 rec.EntireXML_RemappedOriginal = remappedXML;
@@ -54,7 +54,7 @@ namespace FMComparison_Core
             FMC_Log.WriteLine("-------------------------------------------");
             FMC_Log.WriteLine($"Formatting Deleted Records -> {listOfRecords.Count}");
 
-            Parallel.ForEach(listOfRecords, async (FMC_FileElement rec) =>
+            await listOfRecords.ParallelForEachAsync(async (FMC_FileElement rec) =>
             {
                 string remappedXML = await FMC_XMLManipulation.XMLReadWriteFormat(rec.EntireXML);
                 rec.EntireXML_RemappedOriginal = remappedXML;
