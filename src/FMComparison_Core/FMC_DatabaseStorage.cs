@@ -223,15 +223,16 @@ namespace FMComparison_Core
                 case "OLD":
                     fileElementsListOld = new List<FMC_FileElement>();
                     fileElementsDictByUUID_Old = new Dictionary<string, FMC_FileElement>();
+                    fileElementsDictByPID = new Dictionary<string, FMC_FileElement>();
 
-                    // Only the cleared side's UUID dictionary is replaced; the shared PID
-                    // dictionary is just overwritten from the remaining lists, so entries from the
-                    // deleted side whose P_ID is not reused stay findable by GetRecordByID.
+                    // The shared PID dictionary is refilled from the remaining list, so elements
+                    // of the deleted side are no longer findable by GetRecordByID.
                     ResetDictionaryFromBags();
                     break;
                 case "NEW":
                     fileElementsListNew = new List<FMC_FileElement>();
                     fileElementsDictByUUID_New = new Dictionary<string, FMC_FileElement>();
+                    fileElementsDictByPID = new Dictionary<string, FMC_FileElement>();
 
                     ResetDictionaryFromBags();
                     break;

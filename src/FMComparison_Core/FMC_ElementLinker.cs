@@ -142,7 +142,7 @@ namespace FMComparison_Core
                     "ScriptReference", "Layout", "LayoutFolder", "LayoutSeparator", "LayoutMarker",
                     "LayoutPart", "LayoutObject", "Theme", "CustomFunction", "CustomFunctionCalc",
                     "ValueList", "PrivilegeSet", "ExtendedPrivilege", "Account", "CustomMenu",
-                    "CustomMenuItem", "CustomMenuSet", "CustomMenuReference", "BaseDirectory",
+                    "CustomMenuItem", "CustomMenuItemSeparator", "CustomMenuSet", "CustomMenuReference", "BaseDirectory",
                     "Authorization", "ExternalDataSource"
                 };
                 return;
@@ -607,7 +607,7 @@ namespace FMComparison_Core
                     // Skip if we don't have the needed data
                     if (rec.FMP_UUID == "" || rec.FMP_UUID == null) matchKey = "";
                     else if (rec.Name == "" || rec.Name == null) matchKey = "";
-                    else matchKey = IndexKeyFromComponents(fmpID, rec.Category, rec.FMP_UUID, rec.Name, rec.Name2, namesReversed);
+                    else matchKey = IndexKeyFromComponents("", rec.Category, rec.FMP_UUID, rec.Name, rec.Name2, namesReversed);
                     break;
                 case MatchType.UUIDAndIDMatch:
                     if (rec.FMP_UUID == "" || rec.FMP_UUID == null) matchKey = "";

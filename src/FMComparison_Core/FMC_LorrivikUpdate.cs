@@ -79,7 +79,7 @@ namespace FMComparison_Core
             // Make sure the file size is correct.  Sometimes it seems the download fails and results in a 9 KB file.
             var fileSize = GetFileSize(this.installerLocalPath);
             FMC_Log.WriteLine(String.Format("-- File Size -> {0}", fileSize));
-            if (fileSize > 100)
+            if (e?.Error == null && fileSize > 100)
             {
                 ProgressEventHandler(this, new FMC_ProgressEventArgs(FMC_ProgressEvent.VersionUpdateResultMessage, this.installerURL, "SUCCESS", -1));
             }
@@ -121,7 +121,7 @@ namespace FMComparison_Core
         public static long GetFileSize(string filename)
         {
             System.IO.FileInfo info = new System.IO.FileInfo(filename);
-            return info.Length;
+            return info.Exists ? info.Length : 0;
         }
 
         private void setupProgressBar()

@@ -328,7 +328,7 @@ namespace FMComparison_Core
                 var modDisplayType = RowTypeForOrganizationElement(modEl);
                 // Once one side is used up, or the element has no name, the other side is emitted
                 // alone.
-                if (origEl == null || origEl.name == null) { // INSERTION
+                if (origEl == null || (origEl.name == null && modEl != null)) { // INSERTION
                     changeRows.Add(new FMC_OrganizationChangeRow(lineNumb, null, modEl, modDisplayType, null, modEl.name, OrganizationChangeType.Add, 0, modEl.indent, 0, modEl.lineNumber, null));
                     modEl.rowNumber = lineNumb;
                     lineNumb++;

@@ -393,7 +393,7 @@ namespace FMComparison_Core
                     await FMC_XMLManipulation.RemoveAttributeFromNodesByPath(origXMLDoc, "//" + nodeName, "UUID");
                     await FMC_XMLManipulation.RemoveAttributeFromNodesByPath(modXMLDoc, "//" + nodeName, "UUID");                    
                 }
-                if (await CheckForEquivalence(resultRec, origXMLDoc.OuterXml, modXMLDoc.OuterXml)) { resultRec.CorrectionNote = "Taglist Pulled"; origFormatted = await FMC_XMLManipulation.XMLReadWriteFormat(origXMLDoc.OuterXml); modFormatted = await FMC_XMLManipulation.XMLReadWriteFormat(modXMLDoc.OuterXml); await UpdateRecord(resultRec, origFormatted, modFormatted); return resultRec; }
+                if (await CheckForEquivalence(resultRec, origXMLDoc.OuterXml, modXMLDoc.OuterXml)) { resultRec.CorrectionNote = "Rebuild Annotation properties Pulled"; origFormatted = await FMC_XMLManipulation.XMLReadWriteFormat(origXMLDoc.OuterXml); modFormatted = await FMC_XMLManipulation.XMLReadWriteFormat(modXMLDoc.OuterXml); await UpdateRecord(resultRec, origFormatted, modFormatted); return resultRec; }
             }
 
 
@@ -595,6 +595,8 @@ namespace FMComparison_Core
             if (!origCalcNodes.SequenceEqual(modCalcNodes))   // Same Order and Number of Elements
             {
                 FMC_CalcStringCommentParser csh = new FMC_CalcStringCommentParser();
+                // Stored first, so the returns inside the token loop below carry the documents too.
+                await UpdateRecord(resultRec, origFormatted_RETAIN, modFormatted_RETAIN);
                 for (int i = 0; i < origCalcNodes.Count; i++)
                 {
                     var origCalc = origCalcNodes[i];
@@ -603,8 +605,6 @@ namespace FMComparison_Core
                     List<FMC_ParsedCalcComponent> origCalcComponents = csh.streamParseFMPCalc(origCalc);
                     List<FMC_ParsedCalcComponent> modCalcComponents = csh.streamParseFMPCalc(modCalc);
 
-                    // A difference in token count returns without calling UpdateRecord, so oldDoc
-                    // and newDoc stay unset on this result.
                     if (origCalcComponents.Count != modCalcComponents.Count)
                     {
                         resultRec.CorrectionNote = ("Count of Calc tokens does not match for node " + i);

@@ -108,7 +108,7 @@ namespace FMComparison_Core {
 								throw new APIError_MissingPage();
 						}
 						
-                         Trace.WriteLine("ERROR JSON = " + httpResponse.Content.ToString());
+                         Trace.WriteLine("ERROR JSON = " + await httpResponse.Content.ReadAsStringAsync());
 						
 						// For any other failure the body must be JSON. Non-JSON text makes Parse
 						// throw, and here that is also turned into the connection message.
@@ -249,7 +249,7 @@ namespace FMComparison_Core {
 						}
 					}
 						
-					Trace.WriteLine("ERROR JSON = " + httpResponse.Content.ToString());
+					Trace.WriteLine("ERROR JSON = " + await httpResponse.Content.ReadAsStringAsync());
 						
 					JObject json3 = JObject.Parse(await httpResponse.Content.ReadAsStringAsync());
 
@@ -351,7 +351,7 @@ namespace FMComparison_Core {
 						}
 					}
 						
-                     Trace.WriteLine("ERROR JSON = " + httpResponse.Content.ToString());
+                     Trace.WriteLine("ERROR JSON = " + await httpResponse.Content.ReadAsStringAsync());
 						
 					JObject json3 = JObject.Parse(await httpResponse.Content.ReadAsStringAsync());
 
@@ -448,7 +448,7 @@ namespace FMComparison_Core {
 						}
 					}
 						
-					Trace.WriteLine("ERROR JSON = " + httpResponse.Content.ToString());
+					Trace.WriteLine("ERROR JSON = " + await httpResponse.Content.ReadAsStringAsync());
 						
 					JObject json3 = JObject.Parse(await httpResponse.Content.ReadAsStringAsync());
 
@@ -547,7 +547,7 @@ namespace FMComparison_Core {
 						}
 					}
 						
-					Trace.WriteLine("ERROR JSON = " + httpResponse.Content.ToString());
+					Trace.WriteLine("ERROR JSON = " + await httpResponse.Content.ReadAsStringAsync());
 						
 					JObject json3 = JObject.Parse(await httpResponse.Content.ReadAsStringAsync());
 

@@ -216,8 +216,7 @@ namespace FMComparison_Core
             var returnStrings = new List<string>();
             foreach (XmlNode xn in nodesByPathToRead)
             {
-                // XmlNode.ToString gives the type name, not the node's XML.
-                returnStrings.Add(xn.ToString());
+                returnStrings.Add(xn.InnerText);
             }
 
             return returnStrings;

@@ -260,9 +260,7 @@ namespace FMComparison_Core
                                         case "LayoutSeparator":
                                             {
                                                 var newXMLDoc = await FMC_XMLManipulation.XMLParse(rawXML);
-                                                // Layouts read /Script/Options/@hidden as well; in
-                                                // layout XML that path may match nothing.
-                                                returnVal.IsVisibleInMenu = newXMLDoc.stringForPath("/Script/Options/@hidden").TrueFalseStringToBoolean().ToBooleanReverse();
+                                                returnVal.IsVisibleInMenu = newXMLDoc.stringForPath("/Layout/Options/@hidden").TrueFalseStringToBoolean().ToBooleanReverse();
                                                 
                                             }
                                             break;

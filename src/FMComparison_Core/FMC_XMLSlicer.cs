@@ -139,7 +139,7 @@ namespace FMComparison_Core
         {
             // A fresh reader per call; the caller gets back the same list that the class also
             // keeps.
-            XmlTextReader reader = new XmlTextReader(url);
+            using XmlTextReader reader = new XmlTextReader(url);
             // Null resolver stops the reader from fetching external DTDs or entities named in the
             // file.
             reader.XmlResolver = null;
