@@ -8,7 +8,10 @@ using Xunit;
 
 namespace FMComparison.Tests
 {
-    public class EngineConcurrencyTests
+    /// <summary>
+    /// The change rows of a privilege set's custom access rules.
+    /// </summary>
+    public class PrivilegeSetTests
     {
         [Fact]
         public async Task OldCustomValueListAndScriptRulesAreTitledWithTheirNames()
