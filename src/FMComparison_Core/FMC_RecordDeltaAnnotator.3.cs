@@ -156,7 +156,7 @@ namespace FMComparison_Core
             newChangeElements = ChangeElementsForFileElement_Queries(elemID, oldXML, newXML, $"Options",
                 new List<FMC_ChangePropertyQuery>()
                 {
-                    new FMC_ChangePropertyQuery("Include in Layouts Menu", "/*/Options/@hidden", FMC_ChangeDisplayType.Boolean),
+                    new FMC_ChangePropertyQuery("Include in Layouts Menu", "/*/Options/@hidden", FMC_ChangeDisplayType.Boolean, PP_ReverseTrueFalse),
                     new FMC_ChangePropertyQuery("Layout Width", "/*/@width", FMC_ChangeDisplayType.Number)
                 });
             element.Changes.AddRange(newChangeElements);

@@ -38,7 +38,7 @@ namespace FMComparison_Core
                 new List<FMC_ChangePropertyQuery>()
                 {
                     new FMC_ChangePropertyQuery("In Keychain", "/Metadata/AddAction/SavePassword/@keychain", FMC_ChangeDisplayType.Boolean ),
-                    new FMC_ChangePropertyQuery("User Name", "/Metadata/AddAction/SavePassword/@requireMobile", FMC_ChangeDisplayType.Boolean ),
+                    new FMC_ChangePropertyQuery("Require Mobile", "/Metadata/AddAction/SavePassword/@requireMobile", FMC_ChangeDisplayType.Boolean ),
                 }
              );
             element.Changes.AddRange( rows );

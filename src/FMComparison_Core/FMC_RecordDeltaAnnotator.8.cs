@@ -40,7 +40,7 @@ namespace FMComparison_Core
 
             tempChangeElements = ChangeElementsForFileElement_Queries(elemID, oldXML, newXML, "Source", [
                 new("Source", "/*/External/Chart/SeriesSource/@source", FMC_ChangeDisplayType.Text),
-                new("Source", "/*/External/Chart/SeriesSource/ShowRecordGroupDataWhenSorted", FMC_ChangeDisplayType.Boolean),
+                new("Show Record Group Data When Sorted", "/*/External/Chart/SeriesSource/ShowRecordGroupDataWhenSorted", FMC_ChangeDisplayType.Boolean),
             ]);
             returnChangeElements.AddRange(tempChangeElements);
 

@@ -310,9 +310,8 @@ public partial class FMC_RecordDeltaAnnotator
 			}
 
 	/// <summary>
-	/// Splits the text at each '}', keyed by the text before the first newline. A rule whose
-	/// selector and '{' sit on the same line as its body gets no newline, so GetUntilOrEmpty
-	/// returns "" and the rule is dropped. A repeated selector keeps only its last rule.
+	/// Splits the text at each '}', keyed by the text before the first newline, or before the '{'
+	/// when the whole rule sits on one line. A repeated selector keeps only its last rule.
 	/// </summary>
 	private Dictionary<string, string> CSSToCSSDictionary(string css)
 			{
@@ -333,6 +332,10 @@ public partial class FMC_RecordDeltaAnnotator
 			elements.ConvertAll(node => node + "}").ForEach(node =>
 				{
 				string elementKey = node.Trim().GetUntilOrEmpty("\n").Trim();
+				if (elementKey == "")
+					{
+					elementKey = node.Trim().GetUntilOrEmpty("{").Trim();
+					}
 
 				if (elementKey != "")
 					{

@@ -953,9 +953,7 @@ namespace FMComparison_Core
 				}
 
 				XmlNode xslNode = paramNode.nodeFirstForPath("./DataSourceReference/XSL");
-				// This checks xmlNode, not xslNode, so the XSL lookup depends on whether the XML
-				// node exists.
-				if (xmlNode != null)
+				if (xslNode != null)
 				{
 					resultList.AddRange(getUniversalPathListPaths(xslNode, "XSL "));
 				}
@@ -1453,9 +1451,7 @@ namespace FMComparison_Core
 					switch (optionType)
 					{
 						case "Text":
-						// The case label "Duration (seconds): " includes a trailing colon and
-						// space, so only a type attribute with that exact text matches.
-						case "Duration (seconds): ":
+						case "Duration (seconds)":
 						case "Calculation":
 							resultList.Add($"{optionType}: {optionNode.stringForPath($"./Calculation/Calculation/Text")}");
 							break;
@@ -1615,11 +1611,8 @@ namespace FMComparison_Core
 			resultList.Add($"To File: {toFile}");
 
 			string pagesAll = paramNode.stringForPath("./Print/Pages/@All");
-			// fromPage and toPage read the same "@All" attribute as pagesAll. Because the two are
-			// always equal, the middle branch fires whenever that attribute is non-empty but not
-			// "True".
-			string fromPage = paramNode.stringForPath("./Print/Pages/@All");
-			string toPage = paramNode.stringForPath("./Print/Pages/@All");
+			string fromPage = paramNode.stringForPath("./Print/Pages/@From");
+			string toPage = paramNode.stringForPath("./Print/Pages/@To");
 			if (pagesAll == "True")
 			{
 				resultList.Add($"Pages: All");
@@ -1746,7 +1739,7 @@ namespace FMComparison_Core
 						break;
 
 					case "Calculation":
-						string calculation = paramNode.stringForPath("./Source/Calculation/Calculation/Calculation/Text");
+						string calculation = paramNode.stringForPath("./Source/Calculation/Calculation/Text");
 						resultList.Add($"Event Source Calculation: {calculation}");
 						break;
 
@@ -1796,10 +1789,10 @@ namespace FMComparison_Core
 
 					if (summaryFieldWithinNode != null)
 					{
-						// The reorder string is built but never added to resultList.
-						string summaryFieldName = map.stringForPath("./FieldReference/@name");
-						string summaryTableName = map.stringForPath("./FieldReference/TableOccurrenceReference/@name");
+						string summaryFieldName = summaryFieldWithinNode.stringForPath("./FieldReference/@name");
+						string summaryTableName = summaryFieldWithinNode.stringForPath("./FieldReference/TableOccurrenceReference/@name");
 						string reorderString = $"{kLINE_INDENT}{kLINE_INDENT}Reorder Using: {summaryTableName}::{summaryFieldName}";
+						resultList.Add(reorderString);
 					}
 
 					if (languageNode != null)
