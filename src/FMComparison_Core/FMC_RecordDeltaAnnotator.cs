@@ -364,10 +364,13 @@ namespace FMComparison_Core {
                 
             }));
 
+            // The Operation query appears twice in this list, so the same path is compared and may
+            // be reported twice within the section.
             element.Changes.AddRange(this.ChangeElementsForFileElement_Queries(elemID, oldXML, newXML, $"Summary", new List<FMC_ChangePropertyQuery>{
                 new FMC_ChangePropertyQuery("Operation", "/Field/SummaryInfo/@operation", FMC_ChangeDisplayType.Text),
                 new FMC_ChangePropertyQuery("Restart Each Group", "/Field/SummaryInfo/@restartEachGroup", FMC_ChangeDisplayType.Boolean),
                 new FMC_ChangePropertyQuery("Summarize Repetitions", "/Field/SummaryInfo/@summarizeRepetition", FMC_ChangeDisplayType.Text),
+                new FMC_ChangePropertyQuery("Operation", "/Field/SummaryInfo/@operation", FMC_ChangeDisplayType.Text),
                 new FMC_ChangePropertyQuery("Summary Field Name", "/Field/SummaryInfo/SummaryField/FieldReference/@name", FMC_ChangeDisplayType.Text),
                 new FMC_ChangePropertyQuery("Repetition", "/Field/SummaryInfo/SummaryField/FieldReference/@repetition", FMC_ChangeDisplayType.Text),
                 new FMC_ChangePropertyQuery("Base Table", "/Field/SummaryInfo/SummaryField/FieldReference/BaseTableReference/@name", FMC_ChangeDisplayType.Text),
